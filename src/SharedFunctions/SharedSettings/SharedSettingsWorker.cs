@@ -234,6 +234,7 @@ namespace Integrate.SharedFunctions
                 // Reccomended that this be off, don't want to bomb the log
                 // files with all the information in a remote test file.
                 callSettings.Debug = false;
+                ((ServiceSettingsWithSites)callSettings).Sites = sites?.Select(s => s.SiteId).ToArray();
                 
                 // Puts in some default values in the options below that have
                 // not be updated,
@@ -355,7 +356,7 @@ namespace Integrate.SharedFunctions
                                 new UdpPair
                                 {
                                     DestinationIp = item.destinationIp,
-                                    UdpPort = Convert.ToInt32(item.udpOrt)
+                                    UdpPort = Convert.ToInt32(item.udpPort)
                                 });
                         }
                     }
