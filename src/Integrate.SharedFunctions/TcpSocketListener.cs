@@ -76,7 +76,7 @@ namespace Integrate.SharedFunctions
                 return;
             }
 
-            HandleListening(socket, networkStream, requestBuffer);
+            socket.Close();
         }
     }
 }
