@@ -44,7 +44,7 @@ namespace Integrate.SharedFunctions
                     {
                         try
                         {
-                            var broadcastEP = new IPEndPoint(IPAddress.Broadcast, _broadcastPort);
+                            var broadcastEP = new IPEndPoint(Constants.BroadcastAddress, _broadcastPort);
                             var announceMessage = new UdpMessage
                             {
                                 Type = _appName,

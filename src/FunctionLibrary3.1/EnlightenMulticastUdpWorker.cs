@@ -23,7 +23,7 @@ namespace Integrate.SharedFunctions
             try
             {
                 this._runningLog.LogMessage("EnlightenMulticastUdpWorker", "Brodcasting to UDP 32145");
-                IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, 32145);
+                IPEndPoint ep = new IPEndPoint(Constants.BroadcastAddress, 32145);
                 byte[] sendBytes = Encoding.ASCII.GetBytes(this.xmlToSend);
 
                 udpClient.Send(sendBytes, sendBytes.Length, ep);

@@ -43,7 +43,7 @@ namespace Integrate.SharedFunctions
                     {
                         try
                         {
-                            var endPoint = new IPEndPoint(IPAddress.Broadcast, BroadcastPort);
+                            var endPoint = new IPEndPoint(Constants.BroadcastAddress, BroadcastPort);
                             var udpBuffer = Encoding.ASCII.GetBytes(message);
                             udpClient.Send(udpBuffer, udpBuffer.Length, endPoint);
                         }

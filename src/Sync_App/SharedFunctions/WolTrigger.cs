@@ -25,7 +25,7 @@ namespace Integrate.SharedFunctions
                 UdpClient client = new UdpClient();
                 try
                 {
-                    IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, _port); // endpoint where server is listening
+                    IPEndPoint ep = new IPEndPoint(Constants.BroadcastAddress, _port); // endpoint where server is listening
                     string[] strMacAddress = _macAddress.Split(':');
                     string s1 = "";
                     foreach (string s2 in strMacAddress)
