@@ -30,6 +30,8 @@ namespace Integrate.SharedFunctions
 
             try
             {
+                _mivabexServiceController.StopService(appName).Wait();
+
                 // Delete the previous backup, so a new one can be created.
                 if (Directory.Exists(backupPath))
                 {
@@ -43,6 +45,7 @@ namespace Integrate.SharedFunctions
                 {
                     // Update the binaries
                     UpdateBinaries(@"C:\Mivabex\", baseUpdatePath, appName, baseBinariesPath);
+                    _mivabexServiceController.StartService(appName).Wait();
                     _log.LogMessage(nameof(InstallService) + " : " + nameof(InstallService), @"Updated and restarted " + appName + @".");
 
                 }
@@ -51,6 +54,7 @@ namespace Integrate.SharedFunctions
                     _log.LogError(nameof(InstallService) + " : " + nameof(InstallService), string.Format(@"Critical error: The update for {0} failed!" + "\n" + @" {1}", appName, ex));
 
                     RestoreBackup(@"C:\Mivabex\", appName, baseBinariesPath);
+                    _mivabexServiceController.StartService(appName).Wait();
                     _log.LogMessage(nameof(InstallService) + " : " + nameof(InstallService), @"Restarted " + appName + @" after failing to install updated files.");
                     
                 }
