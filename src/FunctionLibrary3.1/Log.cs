@@ -14,6 +14,7 @@ namespace Integrate.SharedFunctions
         private readonly string _appName;
         private bool _debug;
         private readonly object _thisLock = new object();
+        private static readonly object _sessionLock = new object();
         
         
         public Log(string appName, string version)
@@ -209,6 +210,15 @@ namespace Integrate.SharedFunctions
 
         public void LogSession(string requestId, string message)
         {
+            string messageToLog = $"\n [INFO]  [{DateTime.Now}] :: {message}";
+            new Thread(() =>
+            {
+                lock (_sessionLock)
+                {
+                    _sessionLogFileLocation = Path.Combine(_sessionDirectoryLocation, requestId + ".jxlog");
+                    WriteSession(messageToLog);
+                }
+            }).Start();
         }
 
         private void WriteTo(object message)
