@@ -51,7 +51,7 @@ namespace Integrate.SharedFunctions
         {
             responseString = "";
             status = false;
-            using(HttpClient client = new HttpClient())
+            using(HttpClient client = _globalProxyUrl == null ? new HttpClient() : new HttpClient(ProxyHandler()))
             {
                 try{
                     if(jwt) {
@@ -88,7 +88,7 @@ namespace Integrate.SharedFunctions
         {
             responseString = "";
             status = false;
-            HttpClient _client = new HttpClient();
+            HttpClient _client = _globalProxyUrl == null ? new HttpClient() : new HttpClient(ProxyHandler());
             if(jwt) {
                     _client.DefaultRequestHeaders.Authorization= new AuthenticationHeaderValue("Bearer", XAuthJwtBearerTokenGenerator());
             }
@@ -192,23 +192,7 @@ namespace Integrate.SharedFunctions
         
         private async Task<bool> PostWithProxy()
         {
-            string proxyUrl = $"{_globalProxyUrl}:{_globalProxyPort}";
-            NetworkCredential networkCredential = new NetworkCredential(_globalProxyUserName, _globalProxyPassword);
-            
-            WebProxy proxy = new WebProxy(proxyUrl, false)
-            {
-                UseDefaultCredentials = false,
-                Credentials = networkCredential
-            };
-
-            HttpClientHandler httpClientHandler = new HttpClientHandler()
-            {
-                Proxy = proxy,
-                PreAuthenticate = true,
-                UseDefaultCredentials = false
-            };
-            
-            using (HttpClient client = new HttpClient(httpClientHandler))
+            using (HttpClient client = new HttpClient(ProxyHandler()))
             {
                 string response = await (await client.PostAsJsonAsync(_globalUrl, _globalJson)).Content
                     .ReadAsStringAsync();
@@ -219,27 +203,30 @@ namespace Integrate.SharedFunctions
 
         private async Task<bool> GetWithProxy()
         {
+            using (HttpClient client = new HttpClient(ProxyHandler()))
+            {
+                await client.GetStringAsync(_globalUrl);
+            }
+            return false;
+        }
+
+        private HttpClientHandler ProxyHandler()
+        {
             string proxyUrl = $"{_globalProxyUrl}:{_globalProxyPort}";
             NetworkCredential networkCredential = new NetworkCredential(_globalProxyUserName, _globalProxyPassword);
-
+            
             WebProxy proxy = new WebProxy(proxyUrl, false)
             {
                 UseDefaultCredentials = false,
                 Credentials = networkCredential
             };
 
-            HttpClientHandler httpClientHandler = new HttpClientHandler()
+            return new HttpClientHandler()
             {
                 Proxy = proxy,
                 PreAuthenticate = true,
                 UseDefaultCredentials = false
             };
-            
-            using (HttpClient client = new HttpClient(httpClientHandler))
-            {
-                await client.GetStringAsync(_globalUrl);
-            }
-            return false;
         }
     }
 }
