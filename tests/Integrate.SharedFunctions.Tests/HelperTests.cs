@@ -46,6 +46,7 @@ namespace Integrate.SharedFunctions.Tests
 
             checker.ResetPatientLimiter();
             checker.SetCancelledAppointmentsHours(0);
+            System.Threading.Thread.Sleep(20);
             Assert.False(checker.PatientLimiterChecker());
             Assert.False(checker.CancelledAppointmentsLimiterChecker());
             checker.ResetCancelledAppointmentsLimiter();
@@ -54,6 +55,7 @@ namespace Integrate.SharedFunctions.Tests
             Assert.True(checker.CancelledAppointmentsLimiterChecker());
             checker.SetPatientHours(0);
             checker.PatientLimiterGO();
+            System.Threading.Thread.Sleep(20);
             Assert.False(checker.PatientLimiterChecker());
         }
 
