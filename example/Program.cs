@@ -26,11 +26,12 @@ namespace Integrate.SharedFunctions.Example
                 globalSettings.NewSite(site);
             }
 
-            log.LogMessage("Example", $"Port: {globalSettings.GetPort()}, sites: {string.Join(", ", globalSettings.GetSites().Select(s => s.SiteId))}");
+            var sites = string.Join(", ", globalSettings.GetSites().Select(s => s.SiteId));
+            log.LogMessage("Example", $"Port: {globalSettings.GetPort()}, sites: {sites}");
 
             Console.WriteLine($"Settings file: {settingsPath}");
             Console.WriteLine($"Process: {loaded.Process}, port: {globalSettings.GetPort()}, debug: {loaded.Debug}");
-            Console.WriteLine($"Sites: {string.Join(", ", globalSettings.GetSites().Select(s => s.SiteId))}");
+            Console.WriteLine($"Sites: {sites}");
             Console.WriteLine($"Server: {globalSettings.GetServerUrl()}, client id: {loaded.MivabexClientId}");
             Thread.Sleep(500);
             var logFolder = OperatingSystem.IsWindows() ? @"C:\Mivabex\Logs\" : "/var/log/";

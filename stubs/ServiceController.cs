@@ -1,7 +1,7 @@
 // Stand-in for the Windows Service Control Manager, used off Windows in place of the
 // System.ServiceProcess.ServiceController package, which only throws there. It holds a table
 // of services in this process, with only what MivabexServiceController calls; Install stands
-// for installing a service and is called only by the example and the tests.
+// for installing a service and is called only by the tests.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
