@@ -1,7 +1,8 @@
 // Stand-in for the Windows Service Control Manager, used off Windows in place of the
 // System.ServiceProcess.ServiceController package, which only throws there. It holds a table
 // of services in this process, with only what MivabexServiceController calls; Install stands
-// for installing a service and is called only by the tests.
+// for installing a service and is called only by the tests. A name not in the table is refused
+// with the ArgumentException that MivabexServiceController.GetService turns into "Failed to find service".
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -28,6 +29,14 @@ namespace System.ServiceProcess
 
         public ServiceController(string name)
         {
+            lock (States)
+            {
+                if (!States.ContainsKey(name))
+                {
+                    throw new ArgumentException($"Service {name} was not found.");
+                }
+            }
+
             ServiceName = name;
         }
 
@@ -35,12 +44,12 @@ namespace System.ServiceProcess
 
         public string DisplayName
         {
-            get { lock (States) { return DisplayNames[Installed()]; } }
+            get { lock (States) { return DisplayNames[ServiceName]; } }
         }
 
         public ServiceControllerStatus Status
         {
-            get { lock (States) { return States[Installed()]; } }
+            get { lock (States) { return States[ServiceName]; } }
         }
 
         public static void Install(string name, string displayName)
@@ -88,23 +97,13 @@ namespace System.ServiceProcess
         {
             lock (States)
             {
-                if (States[Installed()] != from)
+                if (States[ServiceName] != from)
                 {
                     throw new InvalidOperationException($"Service {ServiceName} is {States[ServiceName]}, not {from}.");
                 }
 
                 States[ServiceName] = to;
             }
-        }
-
-        private string Installed()
-        {
-            if (!States.ContainsKey(ServiceName))
-            {
-                throw new InvalidOperationException($"Service {ServiceName} was not found.");
-            }
-
-            return ServiceName;
         }
     }
 }

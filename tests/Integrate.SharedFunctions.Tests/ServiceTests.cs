@@ -54,7 +54,7 @@ namespace Integrate.SharedFunctions.Tests
 
             await _controller.StartService("Unknown" + _id);
             await _controller.StopService("Unknown" + _id);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => _controller.StartServiceWithException("Unknown" + _id));
+            await Assert.ThrowsAsync<MivabexServiceException>(() => _controller.StartServiceWithException("Unknown" + _id));
             await Assert.ThrowsAsync<MivabexServiceException>(() => _controller.StartServiceWithException(running, 0.2));
             TestLog.WaitFor(_app, "Service timeout Exception: Max timeout (0.2 seconds) exceeded. Service Status: Running");
         }
