@@ -14,11 +14,12 @@ namespace Integrate.SharedFunctions
         {
             while (true)
             {
+                Socket serverSocket = null;
                 try
                 {
                     var localEP = new IPEndPoint(IPAddress.Any, listenerPort);
 
-                    var serverSocket = new Socket(localEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                    serverSocket = new Socket(localEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                     serverSocket.Bind(localEP);
                     serverSocket.Listen(10);
 
@@ -28,8 +29,8 @@ namespace Integrate.SharedFunctions
                     {
                         var handler = serverSocket.Accept();
                         var bytes = new byte[handler.ReceiveBufferSize];
-                        handler.Receive(bytes);
-                        var stringReceived = Encoding.ASCII.GetString(bytes);
+                        var received = handler.Receive(bytes);
+                        var stringReceived = Encoding.ASCII.GetString(bytes, 0, received);
                         stringReceived.Replace(" ", "");
                         RunningLog.LogMessageWithExtraSeparator("BaseSocketServer", "** Connection Received **");
                         if (stringReceived != "")
@@ -54,6 +55,7 @@ namespace Integrate.SharedFunctions
                 {
                     RunningLog.LogError("BaseSocketServer", "Unexpected exception " + e);
                 }
+                serverSocket?.Close();
                 RunningLog.LogError("BaseSocketServer", "Unexpected error occurred. This action will be reattempted.");
             }
         }

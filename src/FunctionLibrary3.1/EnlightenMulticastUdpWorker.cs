@@ -27,11 +27,14 @@ namespace Integrate.SharedFunctions
                 byte[] sendBytes = Encoding.ASCII.GetBytes(this.xmlToSend);
 
                 udpClient.Send(sendBytes, sendBytes.Length, ep);
-                udpClient.Close();
             }
             catch (Exception e)
             {
                 _runningLog.LogError("EnlightenMulticastUdpWorker", "Unexpected error occurred: " + e);
+            }
+            finally
+            {
+                udpClient.Close();
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -44,8 +45,14 @@ namespace Integrate.SharedFunctions
 
                     var bytesRead = 0;
                     var readBuffer = new byte[1024];
-                    bytesRead = stream.Read(readBuffer, 0, readBuffer.Length);
-                    response = _encoding.GetString(readBuffer, 0, bytesRead);
+                    var received = new MemoryStream();
+                    do
+                    {
+                        bytesRead = stream.Read(readBuffer, 0, readBuffer.Length);
+                        received.Write(readBuffer, 0, bytesRead);
+                    }
+                    while (bytesRead > 0 && stream.DataAvailable);
+                    response = _encoding.GetString(received.ToArray());
                 }
                 else
                 {

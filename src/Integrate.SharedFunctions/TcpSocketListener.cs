@@ -42,7 +42,7 @@ namespace Integrate.SharedFunctions
                 var task = new Task(() => { HandleListening(socket, networkStream, requestBuffer); },
                     _cancellationTokenSource.Token);
                 task.Start();
-                task.ContinueWith(_ => { socket.Close(); }, TaskContinuationOptions.OnlyOnCanceled);
+                task.ContinueWith(_ => { socket.Close(); });
             }
             catch (SocketException se)
             {
@@ -61,14 +61,15 @@ namespace Integrate.SharedFunctions
 
         private void HandleListening(Socket socket, NetworkStream networkStream, byte[] requestBuffer)
         {
-            while (socket.Connected && networkStream.Read(requestBuffer, 0, requestBuffer.Length) > 0 && !_cancellationTokenSource.IsCancellationRequested)
+            int bytesRead;
+            while (socket.Connected && (bytesRead = networkStream.Read(requestBuffer, 0, requestBuffer.Length)) > 0 && !_cancellationTokenSource.IsCancellationRequested)
             {
                 Action<string> handleSocketResponse = (responseString) =>
                 {
                     var outputData = _encoding.GetBytes(responseString);
                     networkStream.Write(outputData, 0, outputData.Length);
                 };
-                HandleSocketRequest(_encoding.GetString(requestBuffer), handleSocketResponse);
+                HandleSocketRequest(_encoding.GetString(requestBuffer, 0, bytesRead), handleSocketResponse);
             }
 
             if (_cancellationTokenSource.IsCancellationRequested)

@@ -13,6 +13,7 @@ namespace Integrate.SharedFunctions
         private readonly bool _canCancelSelf;
         private readonly IPEndPoint _ipEndPoint;
         private UdpClient _udpClient;
+        private volatile bool _stopped;
 
         public abstract void HandleResponse(string response);
 
@@ -54,7 +55,7 @@ namespace Integrate.SharedFunctions
                 return;
             }
 
-            while (!CancellationTokenSource.IsCancellationRequested)
+            while (!CancellationTokenSource.IsCancellationRequested && !_stopped)
             {
                 try
                 {
@@ -73,6 +74,7 @@ namespace Integrate.SharedFunctions
 
         public void Stop()
         {
+            _stopped = true;
             if (!CancellationTokenSource.IsCancellationRequested && _canCancelSelf)
             {
                 CancellationTokenSource.Cancel();

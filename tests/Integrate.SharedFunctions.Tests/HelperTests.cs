@@ -121,7 +121,8 @@ namespace Integrate.SharedFunctions.Tests
             Assert.Equal(@"{ ""doctors"":[{""id"":1},{""id"":2}]}", parser.ReponseJsonApis("doctors", new List<string> { @"{""id"":1}", @"{""id"":2}" }));
             Assert.Equal(@"{ ""qrisk"":[{""id"":1}]}", parser.ReponseJsonApis("qrisk", new List<string> { @"[{""id"":1}]" }));
             Assert.Equal(@"{ ""error"":[{""id"":1}]}", parser.ReponseJsonApis("unknown", new List<string> { @"{""id"":1}" }));
-            Assert.Equal(@"{ ""appointments"":}", parser.ReponseJsonApis("checkin", new List<string>()));
+            Assert.Equal(@"{ ""locations"":[[{""id"":1}],[{""id"":2}]]}", parser.ReponseJsonApis("locations", new List<string> { @"[{""id"":1}]", @"[{""id"":2}]" }));
+            Assert.Equal(@"{ ""appointments"":[]}", parser.ReponseJsonApis("checkin", new List<string>()));
         }
     }
 }

@@ -25,7 +25,12 @@ namespace Integrate.SharedFunctions.Tests
 
             protected override void ParseReceivedMessage(Socket socketHandler, string socketReceivedString)
             {
-                socketHandler.Send(Encoding.ASCII.GetBytes("echo " + socketReceivedString.TrimEnd('\0')));
+                if (socketReceivedString == "fail")
+                {
+                    throw new InvalidOperationException("parser failed");
+                }
+
+                socketHandler.Send(Encoding.ASCII.GetBytes("echo " + socketReceivedString));
                 socketHandler.Close();
             }
         }
@@ -48,7 +53,7 @@ namespace Integrate.SharedFunctions.Tests
 
             public override void HandleSocketRequest(string socketRequestData, Action<string> handleSocketResponse)
             {
-                handleSocketResponse("listener " + socketRequestData.TrimEnd('\0'));
+                handleSocketResponse("listener " + socketRequestData);
             }
         }
 
@@ -56,7 +61,8 @@ namespace Integrate.SharedFunctions.Tests
         {
             public readonly BlockingCollection<string> Received = new BlockingCollection<string>();
 
-            public Receiver(Log log, int port) : base(log, new IPEndPoint(IPAddress.Loopback, port)) { }
+            public Receiver(Log log, int port, CancellationTokenSource cancellation = null)
+                : base(log, new IPEndPoint(IPAddress.Loopback, port), cancellation) { }
 
             public override void HandleResponse(string response) => Received.Add(response);
         }
@@ -83,11 +89,19 @@ namespace Integrate.SharedFunctions.Tests
         [Fact]
         public void BaseSocketServerAnswersEachConnection()
         {
-            Background(() => new EchoServer { RunningLog = _log }.Start(_port));
-            var client = new Client(_log, _port);
+            var log = TestLog.New(out var app);
+            Background(() => new EchoServer { RunningLog = log }.Start(_port));
+            var client = new Client(log, _port);
 
             Assert.Equal("echo first", SendOnceUp(client, "first"));
             Assert.Equal("echo second", client.SendMessage("second"));
+            using (var failing = new TcpClient("127.0.0.1", _port))
+            {
+                failing.GetStream().Write(Encoding.ASCII.GetBytes("fail"));
+                Thread.Sleep(500);
+            }
+            Assert.Equal("echo after a failure", SendOnceUp(client, "after a failure"));
+            Assert.DoesNotContain("Address already in use", TestLog.WaitFor(app, "parser failed"));
         }
 
         [Fact]
@@ -99,6 +113,12 @@ namespace Integrate.SharedFunctions.Tests
 
             Assert.Equal("async first", SendOnceUp(client, "first"));
             Assert.Equal("async second", client.SendMessage("second"));
+            var large = new string('m', 300000);
+            using (var raw = new TcpClient("127.0.0.1", _port) { SendBufferSize = 4194304 })
+            {
+                raw.GetStream().Write(Encoding.ASCII.GetBytes(large));
+                Assert.Equal("async " + large, new System.IO.StreamReader(raw.GetStream()).ReadToEnd());
+            }
             server.Stop();
             Assert.True(listening.Join(TimeSpan.FromSeconds(10)));
         }
@@ -154,6 +174,18 @@ namespace Integrate.SharedFunctions.Tests
             while (second == "ping");
             Assert.Equal("pong", second);
             receiver.Stop();
+            Assert.True(receiving.Join(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void StopEndsAReceiverWhoseCancellationIsTheCallers()
+        {
+            var receiver = new Receiver(_log, _port, new CancellationTokenSource());
+            var receiving = Background(receiver.Start);
+            Thread.Sleep(500);
+
+            receiver.Stop();
+
             Assert.True(receiving.Join(TimeSpan.FromSeconds(10)));
         }
     }

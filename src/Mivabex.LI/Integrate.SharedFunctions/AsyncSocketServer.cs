@@ -48,11 +48,20 @@ namespace Integrate.SharedFunctions
             {
                 RunningLog.LogError("AsyncSocketServer", "Unexpected exception " + e);
             }
+            finally
+            {
+                socketListener.Close();
+            }
         }
 
         public void AcceptCallback(IAsyncResult ar)
         {
             serviceStop.Set();
+            if (_cancellationTokenSource.IsCancellationRequested)
+            {
+                return;
+            }
+
             Socket socketListener = (Socket)ar.AsyncState;
             Socket socketHandler = socketListener.EndAccept(ar);
 
@@ -81,6 +90,12 @@ namespace Integrate.SharedFunctions
                 if (length > 0)
                 {
                     so.ReceivedMessage.Append(Encoding.ASCII.GetString(buffer, 0, length));
+                    if (socketHandler.Available > 0)
+                    {
+                        socketHandler.BeginReceive(buffer, 0, buffer.Length, 0, new AsyncCallback(ReadCallback), so);
+                        return;
+                    }
+
                     content = so.ReceivedMessage.ToString();
 
                     ParseReceivedMessage(socketHandler, content);
@@ -88,15 +103,18 @@ namespace Integrate.SharedFunctions
                 else
                 {
                     RunningLog.LogMessage("AsyncSocketServer", "Empty message received. No data to be parsed.");
+                    socketHandler.Close();
                 }
             }
             catch (SocketException e)
             {
                 RunningLog.LogError("AsyncSocketServer", "SocketException " + e);
+                ((StateObject)ar.AsyncState).ClientSocket.Close();
             }
             catch (Exception e)
             {
                 RunningLog.LogError("AsyncSocketServer", "Unexpected exception " + e);
+                ((StateObject)ar.AsyncState).ClientSocket.Close();
             }
         }
 

@@ -48,15 +48,20 @@ namespace Integrate.SharedFunctions
                         bytes[i] = Convert.ToByte(sMac.Substring(i * 2, 2), 16);
                     }
                     client.Send(bytes, bytes.Length, ep);
-                    client.Close();
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    _runningLog.LogError("WolTrigger", "Could not send the wake packet to " + _macAddress + ": " + e);
+                }
+                finally
+                {
+                    client.Close();
                 }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _runningLog.LogError("WolTrigger", "Could not create the UDP client: " + e);
             }
 
         }

@@ -31,11 +31,14 @@ namespace Integrate.SharedFunctions
                 IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, 32145);
                 byte[] sendBytes = Encoding.ASCII.GetBytes(_xmlToSend);
                 client.Send(sendBytes, sendBytes.Length, ipEndpoint);
-                client.Close();
             }
             catch (Exception ee)
             {
                 _runningLog.LogError("EnlightenDirectedUdpWorker", "Unexpected error occurred: " + ee);
+            }
+            finally
+            {
+                client.Close();
             }
         }
     }

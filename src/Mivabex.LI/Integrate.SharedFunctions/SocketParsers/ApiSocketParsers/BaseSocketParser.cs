@@ -30,10 +30,14 @@ namespace Integrate.SharedFunctions
 
             if (bigResponseString.Count() > 0)
             {
-                if (!bigResponseString.ElementAt(0).Equals('['))
+                if (responseJsonList.Count > 1 || !bigResponseString.ElementAt(0).Equals('['))
                 {
                     bigResponseString = "[" + bigResponseString + "]";
                 }
+            }
+            else
+            {
+                bigResponseString = "[]";
             }
 
             if (requestName.Equals("doctors"))
