@@ -22,7 +22,7 @@ namespace System.ServiceProcess
         public TimeoutException(string message) : base(message) { }
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly Dictionary<string, string> DisplayNames = new Dictionary<string, string>();
         private static readonly Dictionary<string, ServiceControllerStatus> States = new Dictionary<string, ServiceControllerStatus>();
@@ -67,6 +67,10 @@ namespace System.ServiceProcess
             {
                 return States.Keys.Select(name => new ServiceController(name)).ToArray();
             }
+        }
+
+        public void Dispose()
+        {
         }
 
         public void Start()

@@ -153,7 +153,7 @@ namespace Integrate.SharedFunctions
                 {
                     try
                     {
-                        ZipFile.ExtractToDirectory(zipFilePath, extractionPath);
+                        ZipFile.ExtractToDirectory(zipFilePath, extractionPath, true);
                         _log.LogMessage("UnzipFiles", string.Format("Unzip is done! Retry: [{0}]", n));
                         success = true;
                     }

@@ -74,7 +74,7 @@ namespace Integrate.SharedFunctions
                         } else
                         {
                             _runningLog.LogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response from {_globalUrl} received an unsuccessful response.");
-                            _runningLog.DebugLogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response: {task.Content}");
+                            _runningLog.DebugLogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response: {task.Content.ReadAsStringAsync().Result}");
                         }
 
                 }catch(Exception e){
@@ -88,7 +88,7 @@ namespace Integrate.SharedFunctions
         {
             responseString = "";
             status = false;
-            HttpClient _client = _globalProxyUrl == null ? new HttpClient() : new HttpClient(ProxyHandler());
+            using HttpClient _client = _globalProxyUrl == null ? new HttpClient() : new HttpClient(ProxyHandler());
             if(jwt) {
                     _client.DefaultRequestHeaders.Authorization= new AuthenticationHeaderValue("Bearer", XAuthJwtBearerTokenGenerator());
             }
@@ -103,7 +103,7 @@ namespace Integrate.SharedFunctions
                 if (result.IsCompleted)
                 {
                     responseString = result.Result;
-                    status = true;
+                    status = task.Result.IsSuccessStatusCode;
                     return;
                 }
 

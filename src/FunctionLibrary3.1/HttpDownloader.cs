@@ -26,17 +26,24 @@ namespace Integrate.SharedFunctions
                 using (WebClient webClient = new WebClient())
                 {
                     _completed = false;
-                    webClient.DownloadFileCompleted += (sender, e) => _completed = true;
+                    Exception downloadError = null;
+                    webClient.DownloadFileCompleted += (sender, e) => { downloadError = e.Error; _completed = true; };
                     webClient.DownloadFileAsync(new Uri(_runningUrl), _runningSaveLocation);
                     while (!_completed)
                     {
                         await Task.Delay(TimeSpan.FromSeconds(10));
+                    }
+
+                    if (downloadError != null)
+                    {
+                        throw downloadError;
                     }
                 }
             }
             catch (Exception e)
             {
                 _runningLog.LogError(nameof(HttpDownloader) + " : " + nameof(StartDownloadAsync), $"Download failed. Error: {e}");
+                throw;
             }
         }
     }

@@ -55,7 +55,7 @@ namespace Integrate.SharedFunctions
             new FileInfo(directory).Directory.Create();
             var DateThreshold = DateTime.UtcNow.AddDays(-15);
 
-            foreach (var filepath in Directory.GetFiles(directory))
+            foreach (var filepath in Directory.GetFiles(directory, "*.jxlog"))
             {
                 if (File.GetLastWriteTime(filepath) < DateThreshold)
                 {
@@ -65,10 +65,13 @@ namespace Integrate.SharedFunctions
                     }
                     catch (Exception e)
                     {
-                        using (EventLog eventLog = new EventLog("Application"))
+                        if (OperatingSystem.IsWindows())
                         {
-                            eventLog.Source = ".NET Runtime";
-                            eventLog.WriteEntry(string.Format("Exception occurred while deleting file: {0}\nException details: {1}", filepath, e), EventLogEntryType.Error);
+                            using (EventLog eventLog = new EventLog("Application"))
+                            {
+                                eventLog.Source = ".NET Runtime";
+                                eventLog.WriteEntry(string.Format("Exception occurred while deleting file: {0}\nException details: {1}", filepath, e), EventLogEntryType.Error);
+                            }
                         }
                     }
                 }
@@ -232,7 +235,7 @@ namespace Integrate.SharedFunctions
                 }
                 catch (Exception e)
                 {
-                    LogError(nameof(WriteTo), "Error in LOG logic!  Error:\n" + e);
+                    Console.Error.WriteLine($"{nameof(WriteTo)} :: Error in LOG logic!  Error:\n" + e);
                 }
             }
         }
@@ -244,15 +247,14 @@ namespace Integrate.SharedFunctions
             if (fileInfo.Length > 52428800)
             {
                 string[] locs = _logFileLocation.Split('.');
-                if (locs.Count() > 2)
+                if (locs.Count() > 2 && int.TryParse(locs[locs.Count() - 2], out int i))
                 {
-                    int i = Convert.ToInt32(locs[locs.Count() - 2]);
                     i++;
-                    _logFileLocation = locs[0] + "." + i + ".jxlog";
+                    _logFileLocation = string.Join(".", locs, 0, locs.Count() - 2) + "." + i + ".jxlog";
                 }
                 else
                 {
-                    _logFileLocation = locs[0] + ".0.jxlog";
+                    _logFileLocation = string.Join(".", locs, 0, locs.Count() - 1) + ".0.jxlog";
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Integrate.SharedFunctions
         public ErrorCode GetError(int errorCode, object errorMsg = null)
         {
             _errorCode = errorCode;
-            _errorMsg = errorMsg?.ToString() ?? _errorMsg;
+            _errorMsg = errorMsg?.ToString() ?? "<THISisBad(TM)>";
             return ErrorLogic();
         }
 

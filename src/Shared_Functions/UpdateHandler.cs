@@ -62,6 +62,7 @@ namespace Integrate.SharedFunctions
             catch (Exception ex)
             {
                 _log.LogError(nameof(InstallService) + " : " + nameof(InstallService), @"An unexpected error occurred: " + ex);
+                _mivabexServiceController.StartService(appName).Wait();
                 return;
             }
             _log.LogMessage(nameof(InstallService) + " : " + nameof(InstallService), "Finished successfully");
@@ -145,6 +146,7 @@ namespace Integrate.SharedFunctions
         private void UpdateBinaries(string basePath, string baseUpdatePath, string downloadedFileName, string location)
         {
             string[] fileEntries = Directory.GetFiles(baseUpdatePath + downloadedFileName, "*.*");
+            Directory.CreateDirectory(location);
             foreach (string fileName in fileEntries)
             {
                 var splitName = fileName.Split('\\'); //Windows is \\

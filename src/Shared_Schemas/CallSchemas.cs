@@ -12,7 +12,7 @@ namespace Integrate.SharedSchemas.Call
         public string EmisServiceIdentifier { get; set; }
     }
 
-    public class CallTypeReceivers
+    public record CallTypeReceivers
     {
         public bool EmisUdp { get; set; }
         public bool RemoteCall { get; set; }
@@ -20,7 +20,7 @@ namespace Integrate.SharedSchemas.Call
         public bool ComPort { get; set; }
     }
 
-    public class CallTypeServers
+    public record CallTypeServers
     {
         public bool DsCall { get; set; }
         public bool EnlCall { get; set; }

@@ -38,13 +38,17 @@ namespace Integrate.SharedFunctions.Tests
         }
 
         [Fact]
-        public void AnUnsuccessfulPostGivesNoReplyAndFalse()
+        public async Task AnUnsuccessfulReplyGivesFalseOrFailsTheDownload()
         {
             using var server = new TestHttpServer(Encoding.UTF8.GetBytes("server error"), 500);
+            var worker = new HttpClientWorker(server.Url, "{}", TestLog.New(), _settings);
 
-            new HttpClientWorker(server.Url, "{}", TestLog.New(), _settings).Post(out var reply, false, out var status);
+            worker.Post(out var reply, false, out var status);
+            worker.Get(out _, false, out var getStatus);
 
             Assert.Equal(("", false), (reply, status));
+            Assert.False(getStatus);
+            await Assert.ThrowsAsync<WebException>(() => new HttpDownloader(server.Url + "update.zip", System.IO.Path.GetTempFileName(), TestLog.New()).StartDownloadAsync());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Integrate.SharedFunctions.Exceptions;
 using Xunit;
@@ -27,18 +28,30 @@ namespace Integrate.SharedFunctions.Tests
         }
 
         [Fact]
-        public void OldFilesArePrunedAndTheLogRollsPastFiftyMegabytes()
+        public void OldLogsArePrunedAndTheLogRollsPastFiftyMegabytes()
         {
-            var old = Path.Combine(TestLog.Folder, "SharedFunctionsTestOld" + Guid.NewGuid().ToString("N") + ".jxlog");
-            File.WriteAllText(old, "old");
-            File.SetLastWriteTime(old, DateTime.Now.AddDays(-16));
-            var log = TestLog.New(out var app);
-            Assert.False(File.Exists(old));
-            TestLog.WaitFor(app, "Log starts on");
-            var first = TestLog.LogFile(app);
+            string Old(string name)
+            {
+                var path = Path.Combine(TestLog.Folder, "SharedFunctionsTestOld" + Guid.NewGuid().ToString("N") + name);
+                File.WriteAllText(path, "old");
+                File.SetLastWriteTime(path, DateTime.Now.AddDays(-16));
+                return path;
+            }
+            var old = Old(".jxlog");
+            var otherPrograms = Old(".log");
+            var undeletable = Old(".jxlog");
+            Process.Start("chattr", "+i " + undeletable).WaitForExit();
+            var app = "SharedFunctionsTest." + Guid.NewGuid().ToString("N");
 
             try
             {
+                var log = new Log(app, "1.2.3");
+                Assert.False(File.Exists(old));
+                Assert.True(File.Exists(otherPrograms));
+                Assert.True(File.Exists(undeletable));
+                TestLog.WaitFor(app, "Log starts on");
+                var first = TestLog.LogFile(app);
+
                 log.LogMessage(new string('x', 52428800));
                 TestLog.WaitFor(() => first, new string('x', 100));
                 log.LogMessage("first roll");
@@ -46,11 +59,36 @@ namespace Integrate.SharedFunctions.Tests
             }
             finally
             {
+                Process.Start("chattr", "-i " + undeletable).WaitForExit();
+                File.Delete(undeletable);
+                File.Delete(otherPrograms);
                 foreach (var file in Directory.GetFiles(TestLog.Folder, app + "-*"))
                 {
                     File.Delete(file);
                 }
             }
+        }
+
+        [Fact]
+        public void ALogFileThatCannotBeWrittenIsReportedOnStandardError()
+        {
+            var error = new StringWriter();
+            var standardError = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                new Log(new string('L', 300));
+                for (var i = 0; i < 200 && !error.ToString().Contains("Error in LOG logic!"); i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+
+            Assert.Contains("Error in LOG logic!", error.ToString());
         }
 
         [Fact]

@@ -80,6 +80,13 @@ namespace Integrate.SharedFunctions.Tests
                 TestLog.WaitFor(_app, $"Service {app} stopped successfully.", $"Service {app} started successfully.", $"Updated and restarted {app}.", "Finished successfully");
                 Assert.Equal(ServiceControllerStatus.Running, Status(app));
                 Assert.Equal("old binary", File.ReadAllText(Path.Combine(@"C:\Mivabex\Backups\", app, "Old.dll")));
+
+                Directory.Delete(@"C:\Mivabex\Backups\", true);
+                File.WriteAllText(@"C:\Mivabex\Backups\", "a file where the backups go");
+                new UpdateHandler(_controller, _log).InstallService(app);
+
+                TestLog.WaitFor(_app, "Deleting and backing up files failed!");
+                Assert.Equal(ServiceControllerStatus.Running, Status(app));
             }
             finally
             {

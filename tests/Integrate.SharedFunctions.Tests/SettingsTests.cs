@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Integrate.SharedSchemas;
 using Integrate.SharedSchemas.Call;
 using Newtonsoft.Json.Linq;
@@ -96,12 +97,21 @@ namespace Integrate.SharedFunctions.Tests
             Assert.Equal("replacer", (string)call["Services"][0]["Name"]);
             Assert.Equal("Screen", (string)call["CallDevices"][0]["Name"]);
             Assert.Equal("emis-1", (string)call["EmisServiceIdentifier"]);
+
+            worker.CallSettingsJSONCreator("Call", 7004, null, new CallTypeReceivers(), new CallTypeServers(), new List<Coms>(),
+                new List<CallingSettingsServices>(), new List<CallingSettingsDevices>(), "emis-1", out var defaults);
+
+            var preset = JObject.Parse(defaults);
+            Assert.Equal((true, true), ((bool)preset["CallTypeServers"]["DsCall"], (bool)preset["CallTypeServers"]["EnlCall"]));
+            Assert.Equal("COM14", (string)preset["Coms"][0]["ComPort"]);
+            Assert.Equal(new[] { "replacer", "sequentialTicket" }, preset["Services"].Select(s => (string)s["Name"]));
+            Assert.Equal(3, preset["CallDevices"].Count());
         }
 
         [Fact]
         public void RedirecterFileIsParsed()
         {
-            var worker = new SharedSettingsWorker(TestLog.New());
+            var worker = new SharedSettingsWorker(TestLog.New(out var app));
             var path = Path.Combine(_folder, "redirecter.json");
             File.WriteAllText(path, @"{ ""settings"": { ""port"": 5100, ""debug"": true }, ""sites"": [ ""s1"", ""s2"" ],
                 ""udpsettings"": [ { ""destinationIp"": ""127.0.0.1"", ""udpPort"": 6100 } ] }");
@@ -114,6 +124,7 @@ namespace Integrate.SharedFunctions.Tests
             Assert.Equal(("127.0.0.1", 6100), (settings.UdpSettings[0].DestinationIp, settings.UdpSettings[0].UdpPort));
             Assert.Equal(0, empty.Port);
             Assert.Null(empty.UdpSettings);
+            TestLog.WaitFor(app, "UdpRedirecterJsonParser :: Error reading the file " + Path.Combine(_folder, "missing.json"));
         }
     }
 }

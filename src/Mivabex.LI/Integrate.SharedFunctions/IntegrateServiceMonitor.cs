@@ -4,7 +4,7 @@ namespace Integrate.SharedFunctions
     
     public class IntegrateServiceMonitor
     {
-        private static IntegrateServiceMonitor _instance;
+        private static IntegrateServiceMonitor _instance = new IntegrateServiceMonitor();
 
         public static IntegrateServiceMonitor Instance
         {

@@ -37,7 +37,7 @@ namespace Integrate.SharedFunctions
 
                 try
                 {
-                    var controller = GetService(processName);
+                    using var controller = GetService(processName);
 
                     // If the service is pending on startup then we need to wait until it is running
                     if (controller.Status == ServiceControllerStatus.StartPending)
@@ -72,7 +72,7 @@ namespace Integrate.SharedFunctions
         {
             return Task.Run(() =>
             {
-                var controller = GetService(processName);
+                using var controller = GetService(processName);
                    
                 if (controller == null)
                 {
@@ -104,6 +104,7 @@ namespace Integrate.SharedFunctions
                     return;
                 }
 
+                Thread.Sleep(TimeSpan.FromSeconds(delayServiceRestartSeconds));
                 _log.DebugLogMessage("MivabexServiceController : StartService", $"Attempting to start service: {processName}");
                 
                 if (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.StartPending)
@@ -187,7 +188,7 @@ namespace Integrate.SharedFunctions
                 try
                 {
                     _log.DebugLogMessage("MivabexServiceController : StartServiceInternal", $"Attempting to start service: {processName}");
-                    var controller = GetService(processName);
+                    using var controller = GetService(processName);
 
                     if (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.StartPending)
                     {

@@ -253,7 +253,7 @@ namespace Integrate.SharedFunctions
                     callTypeServers.EnlCall = true;
                 }
 
-                if (listComs == new List<Coms>())
+                if (listComs == null || listComs.Count == 0)
                 {
                     listComs = new List<Coms>();
                     var singleCom = new Coms();
@@ -262,7 +262,7 @@ namespace Integrate.SharedFunctions
                     listComs.Add(singleCom);
                 }
 
-                if (listServices == new List<CallingSettingsServices>())
+                if (listServices == null || listServices.Count == 0)
                 {
                     listServices = new List<CallingSettingsServices>();
                     var replacerServices = new CallingSettingsServices();
@@ -275,7 +275,7 @@ namespace Integrate.SharedFunctions
                     listServices.Add(sequetialTicketService);
                 }
 
-                if (listcallDevices == new List<CallingSettingsDevices>())
+                if (listcallDevices == null || listcallDevices.Count == 0)
                 {
                     // Creates 3 default clients
                     listcallDevices = new List<CallingSettingsDevices>();
@@ -363,12 +363,14 @@ namespace Integrate.SharedFunctions
 
                     outSettings.UdpSettings = udpSettings;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    _log.LogError("UdpRedirecterJsonParser", "Error reading the settings in " + location + ". Error:\n" + e);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _log.LogError("UdpRedirecterJsonParser", "Error reading the file " + location + ". Error:\n" + e);
             }
         }
     }
