@@ -12,7 +12,8 @@ namespace Integrate.SharedFunctions
         private string _integrationConfigJson;
         private string _requestJson;
         private int _errorCode;
-        private string _errorMsg = "<THISisBad(TM)>";
+        private const string NoErrorMsg = "<THISisBad(TM)>";
+        private string _errorMsg = NoErrorMsg;
 
         public ErrorGenerator(string integrationConfigJson, string requestJson, Log log)
         {
@@ -48,7 +49,7 @@ namespace Integrate.SharedFunctions
         public ErrorCode GetError(int errorCode, object errorMsg = null)
         {
             _errorCode = errorCode;
-            _errorMsg = errorMsg?.ToString() ?? "<THISisBad(TM)>";
+            _errorMsg = errorMsg?.ToString() ?? NoErrorMsg;
             return ErrorLogic();
         }
 
