@@ -71,13 +71,6 @@ namespace Integrate.SharedFunctions
                 };
                 HandleSocketRequest(_encoding.GetString(requestBuffer, 0, bytesRead), handleSocketResponse);
             }
-
-            if (_cancellationTokenSource.IsCancellationRequested)
-            {
-                return;
-            }
-
-            socket.Close();
         }
     }
 }
