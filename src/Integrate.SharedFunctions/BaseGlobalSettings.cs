@@ -16,7 +16,7 @@ namespace Integrate.SharedFunctions
         {
             IntegrationName = "wHaTisMyNameFather";
             Sites = new List<Site>();
-            _settings = new BaseRunningSettings {Sites = Sites, Port = 7470, Debug = false, ServerUrl = ""};
+            _settings = new BaseRunningSettings {Sites = Sites, Port = Constants.PortNumber, Debug = false, ServerUrl = ""};
         }
 
         public int GetPort()

@@ -60,7 +60,7 @@ namespace Integrate.SharedFunctions
                         }
                     }
 
-                    Monitor.Wait(IntegrateServiceMonitor.Instance.LockObject, TimeSpan.FromSeconds(40));
+                    Monitor.Wait(IntegrateServiceMonitor.Instance.LockObject, TimeSpan.FromMilliseconds(Constants.UdpAnnouncerTransmissionDelay));
                     if (IntegrateServiceMonitor.Instance.StopThreads)
                     {
                         break;
