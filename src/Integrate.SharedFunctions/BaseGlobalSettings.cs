@@ -76,8 +76,7 @@ namespace Integrate.SharedFunctions
 
         public void GetDataAnalyticsEnabled(out bool? enabled)
         {
-            var value = _settings.DataAnalyticsEnabled;
-            enabled = value == null ? (bool?)null : value;
+            enabled = _settings.DataAnalyticsEnabled;
         }
 
         public void SetDataAnalyticsEnabled(bool? enabled)

@@ -32,7 +32,7 @@ namespace Integrate.SharedFunctions
             _returns.AddReturn(new SocketReturn
             {
                 RequestId = _requestId,
-                ReturnJson = ((object)_sharedErrorGenny.GetError(0))?.ToString() ?? ""
+                ReturnJson = _sharedErrorGenny.GetError(0)?.ToString() ?? ""
             });
         }
 

@@ -123,20 +123,19 @@ namespace Integrate.SharedFunctions
         
         public async Task<string> DownloadFilesAsync(string url, bool cloud, string baseUpdatePath)
         {
-            string target = url;
             string downloadedFileName = "NOFILENAME";
             Directory.CreateDirectory(baseUpdatePath);
             char lastDirSep = cloud ? '/' : '\\';
-            string[] parts = target.Split(lastDirSep);
+            string[] parts = url.Split(lastDirSep);
             string[] fileNameAndFileType = parts[parts.Length - 1].Split('.');
             downloadedFileName = fileNameAndFileType[0];
             if (!cloud)
             {
-                File.Copy(target,Path.Combine(baseUpdatePath, downloadedFileName + ".zip"),true);
+                File.Copy(url,Path.Combine(baseUpdatePath, downloadedFileName + ".zip"),true);
             }
             else
             {
-                HttpDownloader httpDownloader = new HttpDownloader(target, Path.Combine(baseUpdatePath,downloadedFileName + ".zip"),_log);
+                HttpDownloader httpDownloader = new HttpDownloader(url, Path.Combine(baseUpdatePath,downloadedFileName + ".zip"),_log);
                 await httpDownloader.StartDownloadAsync();
             }
             return downloadedFileName;

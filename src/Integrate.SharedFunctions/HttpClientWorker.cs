@@ -64,8 +64,7 @@ namespace Integrate.SharedFunctions
                             Task<string> res = task.Content.ReadAsStringAsync();
                             while (!res.IsCompleted) { }
                             if (res.IsCompleted) {
-                                string result = res.Result;
-                                responseString = result;
+                                responseString = res.Result;
                                 status = true;
                                 return;
                             }

@@ -106,7 +106,7 @@ namespace Integrate.SharedFunctions
                 Port = port,
                 Debug = debug
             };
-            ((ServiceSettingsWithSites)serviceSettings).Sites = sites;
+            serviceSettings.Sites = sites;
             serviceSettings.ServerUrl = serverUrl;
             serviceSettings.MivabexClientId = mivabexClientId;
 
@@ -130,7 +130,7 @@ namespace Integrate.SharedFunctions
                 Port = port,
                 Debug = debug
             };
-            ((ServiceSettingsWithSites)serviceSettings).Sites = sites;
+            serviceSettings.Sites = sites;
             serviceSettings.DataAnalyticsEnabled = dataAnalyticsEnabled;
 
             var serviceSettingsFile = new PmsServiceSettingsFile
@@ -152,7 +152,7 @@ namespace Integrate.SharedFunctions
                 Port = port,
                 Debug = debug
             };
-            ((ServiceSettingsWithSites)serviceSettings).Sites = sites;
+            serviceSettings.Sites = sites;
 
             var serviceSettingsFile = new CallingServiceSettingsFile
             { ServiceSettings = serviceSettings };
@@ -234,7 +234,7 @@ namespace Integrate.SharedFunctions
                 // Reccomended that this be off, don't want to bomb the log
                 // files with all the information in a remote test file.
                 callSettings.Debug = false;
-                ((ServiceSettingsWithSites)callSettings).Sites = sites?.Select(s => s.SiteId).ToArray();
+                callSettings.Sites = sites?.Select(s => s.SiteId).ToArray();
                 
                 // Puts in some default values in the options below that have
                 // not be updated,
@@ -345,7 +345,7 @@ namespace Integrate.SharedFunctions
                             sitesAdder += item.Value + " ";
                         }
                     }
-                    ((ServiceSettingsWithSites)outSettings).Sites = udpSites.ToArray();
+                    outSettings.Sites = udpSites.ToArray();
 
                     var udpSettings = new List<UdpPair>();
                     foreach (var item in jObj.udpsettings)
