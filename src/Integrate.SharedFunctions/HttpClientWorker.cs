@@ -59,9 +59,9 @@ namespace Integrate.SharedFunctions
                     }
                     
                     StringContent postContent = new StringContent(_globalJson, Encoding.UTF8, "application/json");
-                    HttpResponseMessage task = client.PostAsync(_globalUrl, postContent).Result;
-                    if (task.IsSuccessStatusCode) {
-                            Task<string> res = task.Content.ReadAsStringAsync();
+                    HttpResponseMessage response = client.PostAsync(_globalUrl, postContent).Result;
+                    if (response.IsSuccessStatusCode) {
+                            Task<string> res = response.Content.ReadAsStringAsync();
                             while (!res.IsCompleted) { }
                             if (res.IsCompleted) {
                                 responseString = res.Result;
@@ -73,7 +73,7 @@ namespace Integrate.SharedFunctions
                         } else
                         {
                             _runningLog.LogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response from {_globalUrl} received an unsuccessful response.");
-                            _runningLog.DebugLogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response: {task.Content.ReadAsStringAsync().Result}");
+                            _runningLog.DebugLogMessage("Post", $"[Thread id: {Thread.CurrentThread.Name}] POST response: {response.Content.ReadAsStringAsync().Result}");
                         }
 
                 }catch(Exception e){

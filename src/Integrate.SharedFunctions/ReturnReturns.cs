@@ -36,11 +36,11 @@ namespace Integrate.SharedFunctions
             }
         }
 
-        public string ReadRequest(string tsid)
+        public string ReadRequest(string requestId)
         {
             foreach (Query q in _settings.Requests)
             {
-                if (q.RequestId.Equals(tsid))
+                if (q.RequestId.Equals(requestId))
                 {
                     return q.Request;
                 }
@@ -56,12 +56,12 @@ namespace Integrate.SharedFunctions
         }
 
         /* Read a SocketReturn object from the Return Returns Object */
-        public void ReadReturn(string tsid, out SocketReturn socketReturn)
+        public void ReadReturn(string requestId, out SocketReturn socketReturn)
         {
             socketReturn = new SocketReturn();
             foreach (SocketReturn ret in _settings.SocketReturnList)
             {
-                if (!string.IsNullOrEmpty(ret.RequestId) && ret.RequestId.Equals(tsid))
+                if (!string.IsNullOrEmpty(ret.RequestId) && ret.RequestId.Equals(requestId))
                 {
                     socketReturn = ret;
                 }

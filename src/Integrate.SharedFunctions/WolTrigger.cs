@@ -26,26 +26,25 @@ namespace Integrate.SharedFunctions
                 try
                 {
                     IPEndPoint ep = new IPEndPoint(Constants.BroadcastAddress, _port); // endpoint where server is listening
-                    string[] strMacAddress = _macAddress.Split(':');
-                    string s1 = "";
-                    foreach (string s2 in strMacAddress)
+                    string[] macAddressParts = _macAddress.Split(':');
+                    string macInHex = "";
+                    foreach (string macAddressPart in macAddressParts)
                     {
-                        s1 = s1 + s2;
+                        macInHex = macInHex + macAddressPart;
                     }
 
-                    string macInHex = s1;
-                    string s = "";
+                    string repeatedMac = "";
                     for (int i = 0; i < 16; i++)
                     {
-                        s = s + macInHex;
+                        repeatedMac = repeatedMac + macInHex;
                     }
 
-                    string sMac = "FFFFFFFFFFFF";
-                    sMac = sMac + s;
-                    byte[] bytes = new byte[sMac.Length / 2];
+                    string magicPacketHex = "FFFFFFFFFFFF";
+                    magicPacketHex = magicPacketHex + repeatedMac;
+                    byte[] bytes = new byte[magicPacketHex.Length / 2];
                     for (int i = 0; i < bytes.Length; i++)
                     {
-                        bytes[i] = Convert.ToByte(sMac.Substring(i * 2, 2), 16);
+                        bytes[i] = Convert.ToByte(magicPacketHex.Substring(i * 2, 2), 16);
                     }
                     client.Send(bytes, bytes.Length, ep);
                 }
